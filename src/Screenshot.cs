@@ -221,7 +221,7 @@ namespace ControlSnapshot
             VisualBrush sourceBrush = new VisualBrush(source);
 
             sourceBrush.ViewboxUnits = BrushMappingMode.Absolute;
-            sourceBrush.Viewbox = new Rect(0, 0, width, height);
+            sourceBrush.Viewbox = new Rect(0, 0, actualWidth, actualHeight);
             //设置绘制整个笔刷需要的区域大小
             sourceBrush.ViewportUnits = BrushMappingMode.RelativeToBoundingBox;
             sourceBrush.Viewport = new Rect(0, 0, 1, 1);
@@ -230,7 +230,7 @@ namespace ControlSnapshot
             {
                 dc.PushTransform(new System.Windows.Media.ScaleTransform(scale, scale));
                 dc.DrawRectangle(sourceBrush, null, new Rect(new System.Windows.Point(0, 0),
-                new System.Windows.Point(width, height)));
+                new System.Windows.Point(actualWidth, actualHeight)));
 
             }
             rtb.Render(drawingVisual);
@@ -406,7 +406,7 @@ namespace ControlSnapshot
             VisualBrush sourceBrush = new VisualBrush(source);
 
             sourceBrush.ViewboxUnits = BrushMappingMode.Absolute;
-            sourceBrush.Viewbox = new Rect(0, 0, width, height);
+            sourceBrush.Viewbox = new Rect(0, 0, actualWidth, actualHeight);
             //设置绘制整个笔刷需要的区域大小
             sourceBrush.ViewportUnits = BrushMappingMode.RelativeToBoundingBox;
             sourceBrush.Viewport = new Rect(0, 0, 1, 1);
