@@ -255,7 +255,7 @@ namespace ControlSnapshot
             double actualHeight, actualWidth;
             actualHeight = source.RenderSize.Height;
             actualWidth = source.RenderSize.Width;
-            RenderTargetBitmap rtb = new RenderTargetBitmap((int)Width, (int)Height, 96, 96, PixelFormats.Pbgra32);
+            RenderTargetBitmap rtb = new RenderTargetBitmap((int)(Width * scale), (int)(Height * scale), 96, 96, PixelFormats.Pbgra32);
             VisualBrush sourceBrush = new VisualBrush(source);
 
             sourceBrush.ViewboxUnits = BrushMappingMode.Absolute;
