@@ -490,7 +490,7 @@ namespace ControlSnapshot
                     o = Deserialize(bytes);
                 }
 
-                path = o.ToString();
+                path = o == null ? path : o.ToString();
                 return path;
             }
             COPYDATASTRUCT_X64 copyData_X64
@@ -502,7 +502,7 @@ namespace ControlSnapshot
                 Marshal.Copy(copyData_X64.lpData, bytes, 0, bytes.Length);
                 o_x64 = Deserialize(bytes);
             }
-            path = o_x64.ToString();
+            path = o_x64 == null ? path : o_x64.ToString();
             return path;
         }
         static int count = 4;
