@@ -293,13 +293,20 @@ namespace ControlSnapshot
             {
                 return;
             }
-            Screenshot.title = title;
-            Screenshot.screenshot = screenshot;
-            beginInvokeThread = new Thread(new ThreadStart(sendmessageToPortal));
+            beginInvokeThread = new Thread(() =>
+            {
+                lock (sendLock)
+                {
+                    Screenshot.title = title;
+                    Screenshot.screenshot = screenshot;
+                    sendmessageToPortal();
+                }
+            });
             beginInvokeThread.Start();
         }
         private delegate void beginInvokeDelegate();
         static Thread beginInvokeThread;
+        static readonly object sendLock = new object();
       public static  void sendmessageToPortal()
         {
             IntPtr intPtr = FindWindow(null, "WPFRE" + title.ToString());
