@@ -48,14 +48,14 @@ namespace ControlSnapshot
             rtb.Render(drawingVisual);
             ctlImage.Source = rtb;
 
-            JpegBitmapEncoder pngEncoder = new JpegBitmapEncoder();
-            pngEncoder.QualityLevel = 100;
-            pngEncoder.Frames.Add(BitmapFrame.Create(rtb));
+            JpegBitmapEncoder jpegEncoder = new JpegBitmapEncoder();
+            jpegEncoder.QualityLevel = 100;
+            jpegEncoder.Frames.Add(BitmapFrame.Create(rtb));
             rtb = null;
             GC.Collect(0, GCCollectionMode.Forced);
             using (MemoryStream stream = new MemoryStream())
             {
-                pngEncoder.Save(stream);
+                jpegEncoder.Save(stream);
                 byte[] buffer = stream.ToArray();
             }
         }
@@ -134,15 +134,15 @@ namespace ControlSnapshot
             }
             rtb.Render(drawingVisual);
 
-            JpegBitmapEncoder pngEncoder = new JpegBitmapEncoder();
-            pngEncoder.QualityLevel = 100;
-            pngEncoder.Frames.Add(BitmapFrame.Create(rtb));
+            JpegBitmapEncoder jpegEncoder = new JpegBitmapEncoder();
+            jpegEncoder.QualityLevel = 100;
+            jpegEncoder.Frames.Add(BitmapFrame.Create(rtb));
             rtb = null;
             GC.Collect(0, GCCollectionMode.Forced);
             byte[] buffer;
             using (MemoryStream stream = new MemoryStream())
             {
-                pngEncoder.Save(stream);
+                jpegEncoder.Save(stream);
                 buffer = stream.ToArray();
                 FileStream fs = new FileStream(path, FileMode.Create, FileAccess.ReadWrite);
                 BinaryWriter writer = new BinaryWriter(fs);
@@ -172,15 +172,15 @@ namespace ControlSnapshot
             }
             rtb.Render(drawingVisual);
 
-            JpegBitmapEncoder pngEncoder = new JpegBitmapEncoder();
-            pngEncoder.QualityLevel = 100;
-            pngEncoder.Frames.Add(BitmapFrame.Create(rtb));
+            JpegBitmapEncoder jpegEncoder = new JpegBitmapEncoder();
+            jpegEncoder.QualityLevel = 100;
+            jpegEncoder.Frames.Add(BitmapFrame.Create(rtb));
             rtb = null;
             GC.Collect(0, GCCollectionMode.Forced);
             byte[] buffer;
             using (MemoryStream stream = new MemoryStream())
             {
-                pngEncoder.Save(stream);
+                jpegEncoder.Save(stream);
                 buffer = stream.ToArray();
                 FileStream fs = new FileStream(path, FileMode.Create, FileAccess.ReadWrite);
                 BinaryWriter writer = new BinaryWriter(fs);
@@ -234,14 +234,14 @@ namespace ControlSnapshot
 
             }
             rtb.Render(drawingVisual);
-            JpegBitmapEncoder pngEncoder = new JpegBitmapEncoder();
-            pngEncoder.QualityLevel = quality;
-            pngEncoder.Frames.Add(BitmapFrame.Create(rtb));
+            JpegBitmapEncoder jpegEncoder = new JpegBitmapEncoder();
+            jpegEncoder.QualityLevel = quality;
+            jpegEncoder.Frames.Add(BitmapFrame.Create(rtb));
             rtb = null;
             GC.Collect(0, GCCollectionMode.Forced);
             using (MemoryStream stream = new MemoryStream())
             {
-                pngEncoder.Save(stream);
+                jpegEncoder.Save(stream);
                 buffer = stream.ToArray();
             }
             return buffer;
@@ -272,9 +272,9 @@ namespace ControlSnapshot
 
             }
             rtb.Render(drawingVisual);
-            JpegBitmapEncoder pngEncoder = new JpegBitmapEncoder();
-            pngEncoder.QualityLevel = quality;
-            pngEncoder.Frames.Add(BitmapFrame.Create(rtb));
+            JpegBitmapEncoder jpegEncoder = new JpegBitmapEncoder();
+            jpegEncoder.QualityLevel = quality;
+            jpegEncoder.Frames.Add(BitmapFrame.Create(rtb));
 
             rtb = null;
             GC.Collect(0, GCCollectionMode.Forced);
@@ -282,7 +282,7 @@ namespace ControlSnapshot
             using (MemoryStream stream = new MemoryStream())
             {
 
-                pngEncoder.Save(stream);
+                jpegEncoder.Save(stream);
                 buffer = stream.ToArray();
             }
             return buffer;
@@ -426,16 +426,16 @@ namespace ControlSnapshot
 
             }
             rtb.Render(drawingVisual);
-            JpegBitmapEncoder pngEncoder = new JpegBitmapEncoder();
-            pngEncoder.QualityLevel = quality;
-            pngEncoder.Frames.Add(BitmapFrame.Create(rtb));
+            JpegBitmapEncoder jpegEncoder = new JpegBitmapEncoder();
+            jpegEncoder.QualityLevel = quality;
+            jpegEncoder.Frames.Add(BitmapFrame.Create(rtb));
             rtb = null;
             GC.Collect(0, GCCollectionMode.Forced);
             byte[] buffer;
             using (MemoryStream stream = new MemoryStream())
             {
 
-                pngEncoder.Save(stream);
+                jpegEncoder.Save(stream);
                 buffer = stream.ToArray();
             }
             FileStream fs = new FileStream(path, FileMode.Create, FileAccess.ReadWrite);
