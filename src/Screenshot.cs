@@ -309,12 +309,11 @@ namespace ControlSnapshot
         static readonly object sendLock = new object();
       public static  void sendmessageToPortal()
         {
-            IntPtr intPtr = FindWindow(null, "WPFRE" + title.ToString());
+            IntPtr intPtr = FindWindow(null, "WPFRE" + title);
             if (intPtr == IntPtr.Zero)
             {
                 return;
             }
-            int iCmd_WM_COPYDATA = WM_COPYDATA;
 
             if (IsX64System())
             {
@@ -337,7 +336,7 @@ namespace ControlSnapshot
                     try
                     {
                         // Send the message 
-                        SendMessageW(intPtr, iCmd_WM_COPYDATA, IntPtr.Zero, gcsd.AddrOfPinnedObject());
+                        SendMessageW(intPtr, WM_COPYDATA, IntPtr.Zero, gcsd.AddrOfPinnedObject());
                     }
                     finally
                     {
