@@ -29,9 +29,6 @@ namespace ControlSnapshot
         public static void GetUserControlImage1(UIElement source, double x, double y, double Width, double Height, ref System.Windows.Controls.Image ctlImage)
         {
             SendFinish = false;
-            double actualHeight, actualWidth;
-            actualHeight = source.RenderSize.Height;
-            actualWidth = source.RenderSize.Width;
             RenderTargetBitmap rtb = new RenderTargetBitmap((int)Width, (int)Height, 96, 96, PixelFormats.Pbgra32);
             VisualBrush sourceBrush = new VisualBrush(source);
             sourceBrush.ViewboxUnits = BrushMappingMode.Absolute;
@@ -63,9 +60,6 @@ namespace ControlSnapshot
         public static void GetUserControlImage(this UIElement source, double x, double y, double Width, double Height, ref System.Windows.Controls.Image ctlImage)
         {
             SendFinish = false;
-            double actualHeight, actualWidth;
-            actualHeight = source.RenderSize.Height;
-            actualWidth = source.RenderSize.Width;
             RenderTargetBitmap rtb = new RenderTargetBitmap((int)Width, (int)Height, 96, 96, PixelFormats.Pbgra32);
             VisualBrush sourceBrush = new VisualBrush(source);
 
@@ -153,9 +147,6 @@ namespace ControlSnapshot
         public static void GetUserControlImageToJPG(this UIElement source, double x, double y, double Width, double Height, string path)
         {
             SendFinish = false;
-            double actualHeight, actualWidth;
-            actualHeight = source.RenderSize.Height;
-            actualWidth = source.RenderSize.Width;
             RenderTargetBitmap rtb = new RenderTargetBitmap((int)Width, (int)Height, 96, 96, PixelFormats.Pbgra32);
             VisualBrush sourceBrush = new VisualBrush(source);
 
@@ -252,9 +243,6 @@ namespace ControlSnapshot
             count++;
             SendFinish = false;
 
-            double actualHeight, actualWidth;
-            actualHeight = source.RenderSize.Height;
-            actualWidth = source.RenderSize.Width;
             RenderTargetBitmap rtb = new RenderTargetBitmap((int)(Width * scale), (int)(Height * scale), 96, 96, PixelFormats.Pbgra32);
             VisualBrush sourceBrush = new VisualBrush(source);
 
