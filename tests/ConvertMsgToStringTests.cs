@@ -7,8 +7,8 @@ using Xunit;
 
 namespace ControlSnapshot.Tests
 {
-    // Job 6 (and the reading of the path in job 5): a portal packs a BinaryFormatter
-    // payload into a COPYDATASTRUCT and passes its address as the WM_COPYDATA lParam.
+    // A portal packs a BinaryFormatter payload into a COPYDATASTRUCT
+    // and passes its address as the WM_COPYDATA lParam.
     public class ConvertMsgToStringTests
     {
         private static string Receive(object payload)
